@@ -122,19 +122,11 @@ namespace PqcCommandLineUtility
                     return withInstrument(instrument => instrument.SetVddLevel(vddLevel));
 
                 case "--pdm-decimation":
-                    PdmDecimationRateEnum decimationRate = PdmDecimationRateEnum.Invalid;
-                    if (value == "32")
-                    {
-                        decimationRate = PdmDecimationRateEnum.PdmDecimationRate32;
-                    }
-                    else if (value == "64")
-                    {
-                        decimationRate = PdmDecimationRateEnum.PdmDecimationRate64;
-                    }
-                    else
+                    if (value != "32" && value != "64")
                     {
                         return refuse(option, value);
                     }
+                    PdmDecimationRateEnum decimationRate = (value == "32") ? PdmDecimationRateEnum.PdmDecimationRate32 : PdmDecimationRateEnum.PdmDecimationRate64;
                     return withInstrument(instrument => instrument.SetPdmDecimationRate(decimationRate));
 
                 case "--save-file":
