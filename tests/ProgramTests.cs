@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
 
 using PQC3048DotNetInterface;
 using PtdCommonDotNet;
@@ -94,6 +96,21 @@ namespace PqcCommandLineUtility.Tests
                 Assert.All(lines, line => Assert.True(line == "0" || line == "1"));
                 Assert.Contains("0", lines);
                 Assert.Contains("1", lines);
+            }
+
+            // An instrument that stops answering mid-download fails the run, and the program reports it.
+            using (SimulatedInstrument instrument = new SimulatedInstrument())
+            {
+                Task pause = Task.Run(() =>
+                {
+                    SpinWait.SpinUntil(() => instrument.Log.Contains("GET_CAPTURE_DATA 60"), 30000);
+                    instrument.Pause();
+                });
+                var (exitCode, output) = instrument.Run("--capture-pdm-to-text", Path.Combine(instrument.Folder, "pdm.txt"));
+                pause.Wait();
+
+                Assert.Equal(1, exitCode);
+                Assert.Contains("MaxNumRetrys reached", output);
             }
         }
 

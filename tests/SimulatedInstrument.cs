@@ -37,6 +37,8 @@ namespace PqcCommandLineUtility.Tests
                 startInfo.ArgumentList.Add(arg);
             }
             startInfo.Environment["PTD_SERIAL_PORTS"] = Link;
+            // A culture with a decimal comma, which the wire format must not follow.
+            startInfo.Environment["LANG"] = "de_DE.UTF-8";
 
             using (Process program = Process.Start(startInfo))
             {
@@ -54,6 +56,14 @@ namespace PqcCommandLineUtility.Tests
             _simulator.Kill();
             _simulator.WaitForExit();
             _logReader.Wait();
+        }
+
+        /// <summary>
+        /// Freezes the stand-in, so that it answers nothing until it is stopped.
+        /// </summary>
+        public void Pause()
+        {
+            Process.Start("kill", new[] { "-STOP", _simulator.Id.ToString() }).WaitForExit();
         }
 
         public void Restart()

@@ -153,8 +153,8 @@ namespace PQC3048DotNetInterface
 
         public void SetVddLevel(float newVddLevel)
         {
-            // Vdd level is sent with 1 place after the radix point (i.e. 'X.X')
-            string newVddLevelString = newVddLevel.ToString("F1");
+            // Vdd level is sent with 1 place after the radix point (i.e. 'X.X'), a '.' whatever the culture
+            string newVddLevelString = newVddLevel.ToString("F1", System.Globalization.CultureInfo.InvariantCulture);
             // 'G' is '0' plus MSG_SET_VDD_LEVEL (0x17).
             char startOfMessageSym = 'G';
 
@@ -390,8 +390,8 @@ namespace PQC3048DotNetInterface
                         if (numRetrysForValidMessageLeft == 0)
                         {
                             Console.WriteLine("MaxNumRetrys reached, exiting");
-                            // After 5 failed reads this ends the whole process, not just the call.
-                            System.Environment.Exit(-1);
+                            // After 5 failed reads the last read error is passed on to the caller.
+                            throw;
                         }
                         else
                         {

@@ -54,7 +54,7 @@ namespace PqcCommandLineUtility
             {
                 return runOptions(args) ? 0 : 1;
             }
-            catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
+            catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException || ex is TimeoutException)
             {
                 Console.WriteLine(ex.Message);
                 return 1;

@@ -151,6 +151,8 @@ namespace PqcCommandLineUtility
                     // Only the first byte of the 16-byte SubFormat is compared with the PCM code.
                     if(reader.ReadBytes(16)[0] != FORMAT_CODE_PCM)
                         throw new Exception("Unsupported SubFormat value");
+                    // Skip any fmt bytes past the 40 parsed.
+                    reader.SkipBytes(chunkDataSize - 40);
 
                     FindChunk(reader, "data");
                     var waveSize = reader.ReadInt32();
@@ -182,9 +184,9 @@ namespace PqcCommandLineUtility
                 if (subChunkId == chunkType)
                     return;
                 // The size is read as unsigned, so a large size skips forward rather than becoming
-                // a negative count.
+                // a negative count. An odd-sized chunk is followed by a pad byte.
                 var size = (uint)reader.ReadInt32();
-                reader.SkipBytes(size);
+                reader.SkipBytes(size + (size & 1));
             }
             throw new Exception("InvalidWaveformFile");
         }
