@@ -99,27 +99,23 @@ namespace PQC3048DotNetInterface
         /// </summary>
         private Dictionary<PQC3048Setting, MessageNumberEnum> buildGetSettingMap()
         {
-            Dictionary<PQC3048Setting, MessageNumberEnum> getSettingMap = new Dictionary<PQC3048Setting, MessageNumberEnum>
+            return new Dictionary<PQC3048Setting, MessageNumberEnum>
             {
                 { PQC3048Setting.CLOCK_FREQUENCY,   MessageNumberEnum.MSG_GET_CLOCK_FREQUENCY },
                 { PQC3048Setting.VDD_LEVEL,         MessageNumberEnum.MSG_GET_VDD_LEVEL },
                 { PQC3048Setting.PDM_DECIMATION_RATE,   MessageNumberEnum.MSG_GET_PDM_DECIMATION_RATE },
             };
-
-            return getSettingMap;
         }
 
         private Dictionary<PQC3048Setting, MessageNumberEnum> buildSetSettingMap()
         {
-            Dictionary<PQC3048Setting, MessageNumberEnum> setSettingMap = new Dictionary<PQC3048Setting, MessageNumberEnum>
+            return new Dictionary<PQC3048Setting, MessageNumberEnum>
             {
                 { PQC3048Setting.CLOCK_FREQUENCY,   MessageNumberEnum.MSG_SET_CLOCK_FREQUENCY },
                 { PQC3048Setting.VDD_LEVEL,         MessageNumberEnum.MSG_SET_VDD_LEVEL },
                 { PQC3048Setting.INSTRUMENT_MODE,   MessageNumberEnum.MSG_SET_INSTRUMENT_MODE },
                 { PQC3048Setting.PDM_DECIMATION_RATE,   MessageNumberEnum.MSG_SET_PDM_DECIMATION_RATE },
             };
-
-            return setSettingMap;
         }
 
         /*************************************
@@ -267,9 +263,7 @@ namespace PQC3048DotNetInterface
             {
 
                 // The reply is returned raw and unparsed, without the ':' terminator.
-                string return_value = _instrumentSerialPort.ReadTo(":");
-
-                return return_value;
+                return _instrumentSerialPort.ReadTo(":");
             }
             catch (Exception)
             {
@@ -324,14 +318,14 @@ namespace PQC3048DotNetInterface
 
             // The byte count is 4 bytes little-endian at payload offsets 0 to 3; for example 00 10
             // 00 00 gives 4096.
-            UInt32 numSampleToDownload = (UInt32)newMessage.PayloadBytes[0];
+            UInt32 numSampleToDownload = newMessage.PayloadBytes[0];
             numSampleToDownload += ((UInt32)newMessage.PayloadBytes[1]) << 8;
             numSampleToDownload += ((UInt32)newMessage.PayloadBytes[2]) << 16;
             numSampleToDownload += ((UInt32)newMessage.PayloadBytes[3]) << 24;
 
             // The sample rate is 4 bytes little-endian at offsets 4 to 7; a payload shorter than 8
             // bytes throws IndexOutOfRangeException.
-            UInt32 sampleRate = (UInt32)newMessage.PayloadBytes[4];
+            UInt32 sampleRate = newMessage.PayloadBytes[4];
             sampleRate += ((UInt32)newMessage.PayloadBytes[5]) << 8;
             sampleRate += ((UInt32)newMessage.PayloadBytes[6]) << 16;
             sampleRate += ((UInt32)newMessage.PayloadBytes[7]) << 24;
@@ -346,7 +340,7 @@ namespace PQC3048DotNetInterface
             UInt32 numBytesToDownload = numSampleToDownload;
 
             byte numByesInDownloadPacket;
-            const byte maxNumBytesInDownloadPacket = (byte)60;
+            const byte maxNumBytesInDownloadPacket = 60;
 
             // status stuff
             float lastProgressPercent = 0;
@@ -364,9 +358,8 @@ namespace PQC3048DotNetInterface
                     numByesInDownloadPacket = (byte)(numBytesToDownload & 0x000000ff);
                 }
 
-                // 35 is '#'; the packet length goes out as a raw byte, so it must stay at 255 or
-                // less.
-                byte[] cmdPacket = new byte[] { 35, (byte)'T', (byte)'1', numByesInDownloadPacket, (byte)':' };
+                // The packet length goes out as a raw byte, so it must stay at 255 or less.
+                byte[] cmdPacket = new byte[] { (byte)'#', (byte)'T', (byte)'1', numByesInDownloadPacket, (byte)':' };
 
                 sendCommandToInstrument(cmdPacket);
 
@@ -508,12 +501,12 @@ namespace PQC3048DotNetInterface
 
         private void _waitForInstrumentToReportTransactionDone(int timeout_sec)
         {
-            bool timeout = false;
+            bool transactionDone = false;
             DateTime startTime = DateTime.Now;
             TimeSpan elapsedTime = TimeSpan.Zero;
             // TimeSpan.Seconds is only the seconds part, which wraps at 60, so this bound holds
             // only for timeouts under a minute.
-            while ((!timeout) && (elapsedTime.Seconds < timeout_sec))
+            while ((!transactionDone) && (elapsedTime.Seconds < timeout_sec))
             {
                 System.Threading.Thread.Sleep(100);
                 elapsedTime = (DateTime.Now - startTime);
@@ -522,7 +515,7 @@ namespace PQC3048DotNetInterface
                     string readString = _instrumentSerialPort.ReadTo(":");
                     if (readString.Contains("TransactionDone"))
                     {
-                        timeout = true;
+                        transactionDone = true;
                         break;
                     }
                 }

@@ -68,7 +68,7 @@ namespace PQC3048DotNetInterface
 
                     case ParserState.WAITING_FOR_NUM_PAYLOAD_BYTES:
                         // The length is a raw byte, so a payload holds at most 255 bytes.
-                        packetPayloadSize = (int)_receiveBuffer[0];
+                        packetPayloadSize = _receiveBuffer[0];
                         _parserState = ParserState.RECEVING_PAYLOAD;
                         break;
 

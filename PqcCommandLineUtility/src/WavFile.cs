@@ -165,7 +165,7 @@ namespace PqcCommandLineUtility
                     if (durationInSamples < minimumLengthInSamples)
                         throw new Exception("File is too short");
 
-                    return new WavHdrInfo(numChannels, sampleRate, (short)bitsPerSample, durationInSamples);
+                    return new WavHdrInfo(numChannels, sampleRate, bitsPerSample, durationInSamples);
 
                 default: throw new Exception("Unsupported bitsPerSample value");
             }
@@ -230,7 +230,7 @@ namespace PqcCommandLineUtility
             uint waveDataSize = (uint)(numSamples * numChannels * blockAlign); // Note that a block is 1 sample in this context
             // RIFF chunks are padded to an even length, so an odd data size adds one byte to the
             // sizes.
-            uint waveDataByteAlignmentPad = (uint)(waveDataSize % 2);
+            uint waveDataByteAlignmentPad = waveDataSize % 2;
             uint dataChunkSize= 8 + waveDataSize + waveDataByteAlignmentPad;
             // Overall file size.  Minus 8 bytes because RIFF chunk shouldn't include its own chunk (id,size) descriptors.
             uint chunkSize = 12 + fmtChunkSize + dataChunkSize - 8;
