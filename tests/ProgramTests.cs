@@ -11,7 +11,7 @@ using Xunit;
 namespace PqcCommandLineUtility.Tests
 {
     /// <summary>
-    /// One test a job, through the program as users run it against the instrument stand-in.
+    /// Each option, run through the program as users run it, against the instrument stand-in.
     /// </summary>
     public class ProgramTests
     {

@@ -8,7 +8,7 @@ using Xunit;
 namespace PqcCommandLineUtility.Tests
 {
     /// <summary>
-    /// The value checks and the WAV header rules the jobs rest on.
+    /// The value checks and the WAV header rules the options rest on.
     /// </summary>
     public class RuleTests
     {
